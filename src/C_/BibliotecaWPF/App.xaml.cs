@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace BibliotecaWPF
+{
+    public partial class App : Application
+    {
+    }
+}
