@@ -84,7 +84,8 @@ namespace BibliotecaWPF
                     };
                 ");
 
-                // Gestisci i messaggi dal WebView2
+                // Gestisci i messaggi dal WebView2 (una sola volta, anche se la pagina viene ricaricata)
+                webView.CoreWebView2.WebMessageReceived -= WebMessageReceived;
                 webView.CoreWebView2.WebMessageReceived += WebMessageReceived;
             }
             catch (Exception ex)
@@ -194,12 +195,19 @@ namespace BibliotecaWPF
             // Mostra la finestra di dialogo
             if (dialog.ShowDialog() == true)
             {
-                // Salva la lista dei libri nel file specificato
-                var lines = libreria.Select(libro => $"{libro.Titolo},{libro.Autore}");
-                System.IO.File.WriteAllLines(dialog.FileName, lines);
+                try
+                {
+                    // Salva la lista dei libri nel file specificato
+                    var lines = libreria.Select(libro => $"{CampoCSV(libro.Titolo)},{CampoCSV(libro.Autore)}");
+                    System.IO.File.WriteAllLines(dialog.FileName, lines);
 
-                // Mostra un messaggio di conferma
-                MessageBox.Show("Libreria salvata in: " + dialog.FileName);
+                    // Mostra un messaggio di conferma
+                    MessageBox.Show("Libreria salvata in: " + dialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Errore durante il salvataggio della libreria: " + ex.Message);
+                }
             }
         }
 
@@ -215,18 +223,40 @@ namespace BibliotecaWPF
             // Mostra la finestra di dialogo
             if (dialog.ShowDialog() == true)
             {
-                // Carica i dati dal file CSV
-                libreria = System.IO.File.ReadAllLines(dialog.FileName)
-                    .Select(line => line.Split(','))
-                    .Where(parts => parts.Length == 2)
-                    .Select(parts => new Libro { Titolo = parts[0], Autore = parts[1] })
-                    .ToList();
+                try
+                {
+                    // Carica i dati dal file CSV
+                    libreria = System.IO.File.ReadAllLines(dialog.FileName)
+                        .Select(line => DividiRigaCSV(line))
+                        .Where(parts => parts.Length == 2)
+                        .Select(parts => new Libro { Titolo = parts[0], Autore = parts[1] })
+                        .ToList();
 
-                // Stampa la libreria aggiornata
-                StampaLibreria();
+                    // Stampa la libreria aggiornata
+                    StampaLibreria();
 
-                // Mostra un messaggio di conferma
-                MessageBox.Show("Libreria caricata da: " + dialog.FileName);
+                    // Mostra un messaggio di conferma
+                    MessageBox.Show("Libreria caricata da: " + dialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Errore durante il caricamento della libreria: " + ex.Message);
+                }
+            }
+        }
+
+        // Racchiude il campo tra virgolette se contiene virgole o virgolette
+        private static string CampoCSV(string campo)
+        {
+            return campo.Contains(',') || campo.Contains('"') ? "\"" + campo.Replace("\"", "\"\"") + "\"" : campo;
+        }
+
+        // Divide una riga CSV nei suoi campi, anche se tra virgolette
+        private static string[] DividiRigaCSV(string riga)
+        {
+            using (var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new System.IO.StringReader(riga)) { Delimiters = new[] { "," }, TrimWhiteSpace = false })
+            {
+                return parser.ReadFields() ?? new string[0];
             }
         }
 
