@@ -31,7 +31,7 @@ namespace BibliotecaWPF
                     // Crea un ambiente CoreWebView2 con una cartella utente specifica
                     var environment = await CoreWebView2Environment.CreateAsync(null, "webview2_cache");
 
-                    // Inizializza WebView2 con l'ambiente explicit
+                    // Inizializza WebView2 con l'ambiente esplicito
                     await webView.EnsureCoreWebView2Async(environment);
                 }
 
